@@ -1,0 +1,13 @@
+namespace Ease.Helpers
+{
+	public enum GetVerifyImageStep
+	{
+		/// <summary>
+		/// Tells the image provider why a verify image is being requested.
+		/// </summary>
+		Init,
+		ReGet,
+		InvalidVC,
+	}
+
+}
