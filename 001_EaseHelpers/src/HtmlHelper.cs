@@ -11,7 +11,7 @@ namespace Ease.Helpers
         {
             // Descends through directly nested body elements and returns the innermost; null when
             // the document has none.
-            var body = doc.Body;
+            HtmlNode body = doc.Body;
             while (body != null)
             {
                 var firstTag = body.SelectSingleNode("body");
