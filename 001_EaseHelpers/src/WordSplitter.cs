@@ -566,7 +566,7 @@ namespace Ease.Helpers
             left = beg;
             right = end;
             int mid1 = left;
-            do
+            while (left <= right)
             {
                 int cmp = string.Compare(str, _lstObverse[mid1].Word, _comparisonType);
                 if (cmp == 0)
@@ -597,7 +597,6 @@ namespace Ease.Helpers
 
                 mid1 = (left + right) >> 1;
             }
-            while (left <= right);
 
             return null;
         }
