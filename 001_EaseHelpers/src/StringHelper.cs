@@ -701,7 +701,6 @@ namespace Ease.Helpers
 			int result = -1;
 
 			// 特殊用途变量集
-			int jump = -1;
 			int nextMidStep = -1;
 			int backMid = -1;
 			while (iBeg <= iEnd) {
@@ -728,8 +727,8 @@ namespace Ease.Helpers
 					result = iMid;
 					// Continues right of a hit to prefer a longer pattern that shares this prefix;
 					// the loop ends at the first miss after any hit.
-					jump = iMid + 1;
-					if (jump <= iEnd) {
+					iBeg = iMid + 1;
+					if (iBeg <= iEnd) {
 						continue;
 					}
 					else {
@@ -759,9 +758,7 @@ namespace Ease.Helpers
 						if (nextMidStep >= iBeg) {
 							continue;
 						}
-						else {
-							break;
-						}
+						nextMidStep = -1;
 					}
 
 					// Math.Max stops iBeg from moving left of an entry the step-back has already
