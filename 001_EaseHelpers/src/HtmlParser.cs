@@ -513,7 +513,9 @@ namespace Ease.Helpers
                             return n;
                         case "th":
                         case "td":
-                            return n;
+                            if (!isTrTag)
+                                return n;
+                            break;
                     }
                 }
 
