@@ -315,6 +315,7 @@ namespace Ease.Helpers
                             param.DbType = pi.DbType;
                             param.Size = pi.Size;
                             param.Direction = pi.Direction;
+                            param.SourceColumn = pi.SourceColumn;
 
                             // An empty config value leaves param.Value unset and the provider's
                             // default applies.
@@ -414,7 +415,7 @@ namespace Ease.Helpers
         {
             public string ParameterName;
             public DbType DbType;
-            public ParameterDirection Direction;
+            public ParameterDirection Direction = ParameterDirection.Input;
             public int Size;
             public string SourceColumn;
             public string Value;
