@@ -1,7 +1,6 @@
 using System;
 
 namespace welneZa.iGame {
-	using gs;
 	// 插件句柄基类
 	public abstract class HandlerBase {
 		protected PluginBase _plugin;

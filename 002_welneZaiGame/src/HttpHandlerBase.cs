@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 
 namespace welneZa.iGame {
-	using gs;
 	// Http访问插件的句柄基类，
 	// 用于表征插件与客户端的一个指令会话，
 	// 此类中封装了基本的插件逻辑处理，对于存在此类中没有的功能，则可根据具体插件往里面添加。

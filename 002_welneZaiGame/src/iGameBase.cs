@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using System.Windows.Forms;
 using System.Text;
-using EasyHelpers;
+using Ease.Helpers;
 
 
 namespace welneZa.iGame
@@ -30,10 +30,10 @@ namespace welneZa.iGame
 	#region Http Utility
 
 	#region interface
-	public interface IHttpSession : welneZa.Framework.ISession
+	public interface IHttpSession : ISession
 	{
-		welneZa.iGame.Nt.Http.HttpRequestReader Request { get; }
-		event welneZa.iGame.Nt.Http.SendingHttpResponseDelegate BeforeSendingResponse;
+		HttpRequestReader Request { get; }
+		event SendingHttpResponseDelegate BeforeSendingResponse;
 	}
 	#endregion
 
