@@ -79,7 +79,8 @@ namespace Ease.Helpers {
 		}
 
 		public static bool SetCookie(string url, string name, Cookie cookie) {
-			string newCookieVal = string.Format("{0}={1};expires=Thu, 01-Jan-2020 00:00:01 GMT", cookie.Name, cookie.Value);
+			string newCookieVal = string.Format(System.Globalization.CultureInfo.InvariantCulture,
+				"{0}={1};expires={2:ddd, dd-MMM-yyyy HH:mm:ss} GMT", cookie.Name, cookie.Value, DateTime.UtcNow.AddYears(1));
 			bool made = InternetSetCookie(url, name, newCookieVal);
 			return made;
 		}
