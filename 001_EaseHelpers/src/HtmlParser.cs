@@ -491,9 +491,9 @@ namespace Ease.Helpers
         static class TagSealer
         {
             /// <summary>
-            /// Used for tr, th and td. A cell closes the nearest open cell or row, and a new tr
-            /// closes an open row. An open table halts the search so rows of nested tables are
-            /// never closed from outside.
+            /// Used for tr, th and td. A cell closes the nearest open cell, and a new tr closes
+            /// the open row with any cell open in it. An open table halts the search so rows of
+            /// nested tables are never closed from outside.
             /// </summary>
             internal static int SealTableSeries(string curTagName, List<HtmlTag> tagsToMatch)
             {
