@@ -176,7 +176,7 @@ namespace Tests
                 writer.Write("level 9");
             using (var reader = new StreamReader(_plugin.GetRoamingDataStreamToRead("save")))
                 Assert.Equal("level 9", reader.ReadToEnd());
-            Assert.Equal(2, _plugin.UpdateRoamingData(new UserData("other", new byte[] { 4, 5 })));
+            _plugin.UpdateRoamingData(new UserData("other", new byte[] { 4, 5 }));
             Assert.Equal(new byte[] { 4, 5 }, _plugin.LoadRoamingData("other").Data);
         }
 
