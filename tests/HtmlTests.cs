@@ -81,6 +81,13 @@ namespace Tests
             var open = new HtmlDocument("<div><p>x<span>y");
             Assert.Equal("<div><p>x<span>y", open.SelectSingleNode("div").OuterHtml);
             Assert.Equal("y", open.SelectSingleNode("div/p/span").InnerText);
+
+            // an unclosed element ends with its last child, and an end tag at its own '>'
+            open = new HtmlDocument("<div><p><b>x</b></div>");
+            Assert.Equal("<p><b>x</b>", open.SelectSingleNode("div/p").OuterHtml);
+            Assert.Equal("</b>", ((HtmlTag)open.SelectSingleNode("div/p/b")).NextTag.OuterHtml);
+            Assert.Equal("x", open.HitTest("x", StringComparison.Ordinal).RawHtml);
+            Assert.Equal("ab", new HtmlDocument("<p>ab").SelectSingleNode("p").HitTest("ab", StringComparison.Ordinal).RawHtml);
         }
 
         [Fact]
@@ -111,6 +118,12 @@ namespace Tests
             Assert.Equal(HtmlNodeType.Comment, p.ChildNodes[4].NodeType);
             Assert.Null(p.SelectSingleNode("i"));
             Assert.Empty(p.SelectSingleNode("br").ChildNodes);
+
+            // a tag may end the input
+            doc = new HtmlDocument("a<p>");
+            Assert.Equal(new[] { "a", "<p>" }, doc.ChildNodes.Select(n => n.RawHtml));
+            Assert.Equal("b", Names(new HtmlDocument("<b>").AllTags));
+            Assert.Equal("x<!-", new HtmlDocument("x<!-").ChildNodes[0].RawHtml);
         }
 
         [Fact]
@@ -146,18 +159,18 @@ namespace Tests
                 var hh = new HttpHelperBase();
                 var baseUri = new Uri(server.Prefix + "app/page.html");
                 string form = "<form action=\"post?x=1&amp;y=2\"><input type=text name=user value=bob>"
-                    + "<input type=password name=pass><input type=hidden name=tok value='a b'>"
+                    + "<input type=password name=pass><input type=hidden name=tok value='a&amp; b'>"
                     + "<input type=checkbox name=agree value=on><input type=submit name=go value=Go></form>";
-                string reply = HtmlHelper.PostForm(hh, baseUri, form, new Dictionary<string, string> { { "user", "ann&co" } });
+                string reply = HtmlHelper.PostForm(hh, baseUri, form, new Dictionary<string, string> { { "user", "ann&amp;co" } });
                 Assert.Equal("caf\u00e9", reply);
                 Assert.Equal("POST", server.LastMethod);
                 Assert.Equal("/app/post?x=1&y=2", server.LastUrl);
-                Assert.Equal("user=ann%26co&pass=&tok=a+b&agree=on", server.LastBody);
+                Assert.Equal("user=ann%26amp%3bco&pass=&tok=a%26+b&agree=on", server.LastBody);
                 Assert.Equal(baseUri.ToString(), server.LastReferer);
 
                 var formTag = (HtmlTag)new HtmlDocument(form).SelectSingleNode("form");
                 HtmlHelper.PostForm(hh, baseUri, formTag);
-                Assert.Equal("user=bob&pass=&tok=a+b&agree=on", server.LastBody);
+                Assert.Equal("user=bob&pass=&tok=a%26+b&agree=on", server.LastBody);
                 Assert.Equal("sid=42", server.LastCookie);
             }
         }
@@ -188,6 +201,7 @@ namespace Tests
             Assert.Equal("/", HtmlHelper.GetUrlRoot("h.com/a"));
             Assert.Equal("http://h.com/a/c?x", MiscHelper.GetFullPathUrl("c?x", new Uri("http://h.com/a/b")));
             Assert.Equal("http://o.com/", MiscHelper.GetFullPathUrl("http://o.com/", new Uri("http://h.com/a/b")));
+            Assert.Equal("http://h.com/index.html", MiscHelper.GetFullPathUrl("/index.html", new Uri("http://h.com/a/b.html")));
             Assert.Null(MiscHelper.CreateUri("http://[bad", null));
             Assert.Throws<ArgumentNullException>(() => MiscHelper.CreateUri(null, null));
         }

@@ -62,7 +62,7 @@ namespace Ease.Helpers
                         var sValue = args != null && args.ContainsKey(sName) ? args[sName] : null;
                         if (sValue == null)
                         {
-                            sValue = htInput.GetAttributeValue("value");
+                            sValue = HttpUtility.HtmlDecode(htInput.GetAttributeValue("value"));
                         }
                         // Checkbox and radio inputs are sent whether checked or not; other input
                         // types are skipped.

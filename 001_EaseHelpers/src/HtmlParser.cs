@@ -123,9 +123,9 @@ namespace Ease.Helpers
             while (beg <= end)
             {
                 char c = html[beg];
-                // Requires at least two more characters after '<' so LikeTagName and
-                // LikeCommentStart can read beg + 1 and beg + 2 without going past the string.
-                if (c == '<' && beg + 2 < end)
+                // Requires two more characters after '<' so LikeTagName can read beg + 1 and
+                // beg + 2; LikeCommentStart also reads beg + 3.
+                if (c == '<' && beg + 2 <= end)
                 {
                     HtmlNode hn = null;
                     // Text pending since textBeg ends just before this '<'. It is emitted only
@@ -137,7 +137,7 @@ namespace Ease.Helpers
                     {
                         hn = InnerParseHtmlTag(doc, html, ref beg, end);
                     }
-                    else if (LikeCommentStart(html, beg + 1))
+                    else if (beg + 3 <= end && LikeCommentStart(html, beg + 1))
                     {
                         hn = InnerParseHtmlComment(doc, html, ref beg, end);
                     }

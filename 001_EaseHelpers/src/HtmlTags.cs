@@ -271,10 +271,10 @@ namespace Ease.Helpers
 
         public HtmlNode HitTest(string pattern, StringComparison comparison)
         {
-            // The search covers BegPos up to OuterHtmlEndPos - 1. A result of 0 or less is passed
+            // The search covers BegPos through OuterHtmlEndPos. A result of 0 or less is passed
             // on unchanged, and a miss (-1) then becomes BegPos - 1, which makes HitTest return
             // null.
-            int offset = OwnerDocument.RawHtml.IndexOf(pattern, BegPos, OuterHtmlEndPos - BegPos, comparison);
+            int offset = OwnerDocument.RawHtml.IndexOf(pattern, BegPos, OuterHtmlEndPos - BegPos + 1, comparison);
             if (offset > 0)
                 offset -= BegPos;
 
@@ -480,7 +480,7 @@ namespace Ease.Helpers
                     }
                     return EndPos;
                 }
-                return PairedTag.EndPos;
+                return NodeType == HtmlNodeType.EndTag ? EndPos : PairedTag.EndPos;
             }
         }
 
@@ -497,7 +497,7 @@ namespace Ease.Helpers
                     }
                     return base.OuterHtml;
                 }
-                return OwnerDocument.RawHtml.Substring(BegPos, PairedTag.EndPos - BegPos + 1);
+                return OwnerDocument.RawHtml.Substring(BegPos, OuterHtmlEndPos - BegPos + 1);
             }
         }
 
