@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Ease.Helpers;
 using Xunit;
 
@@ -39,6 +40,11 @@ namespace Tests
             Assert.Equal('a', StringHelper.ReadCharSafely(text, 0));
         }
 
+        static string Pairs(Dictionary<string, string> dict)
+        {
+            return string.Join(",", dict.Select(kv => kv.Key + "=" + kv.Value));
+        }
+
         [Fact]
         public void ParsesWordsAndAttributes()
         {
@@ -68,6 +74,12 @@ namespace Tests
             Assert.True(StringHelper.ParseAttributeValue("''x", ref beg, 2, out value));
             Assert.Equal("", value);
             Assert.Throws<ArgumentException>(() => StringHelper.ParseAttributes("a=1,a=2", ","));
+
+            // a name without '=' keeps the next name whole; a closing quote may end the text
+            Assert.Equal("checked=,name=x", Pairs(StringHelper.ParseAttributes("checked name=x", " ")));
+            Assert.Equal("a=1,b=,c=3", Pairs(StringHelper.ParseAttributes("a=1 b c=3", " ")));
+            Assert.Equal("a=1,b=2", Pairs(StringHelper.ParseAttributes("a='1' b='2'", " ")));
+            Assert.Equal("k=", Pairs(StringHelper.ParseAttributes("k=\"\"", " ")));
         }
 
         [Fact]
@@ -91,6 +103,8 @@ namespace Tests
             Assert.Equal(new[] { "a", "b,c", "", "d" }, StringHelper.SplitCsvLine("a,\"b,c\",,d"));
             Assert.Equal(new[] { "a", "" }, StringHelper.SplitCsvLine("a,"));
             Assert.Equal(new[] { "x", "'y" }, StringHelper.SplitCsvLine("x,'y"));
+            Assert.Equal(new[] { "a", "b", "c" }, StringHelper.SplitCsvLine("\"a\",b,\"c\""));
+            Assert.Equal(new[] { "1", "two, 2" }, StringHelper.SplitCsvLine("1,\"two, 2\""));
             Assert.Equal(new[] { "a", "", "b" }, StringHelper.SplitAndTrim(" a ,, b ", new[] { ',' }, StringSplitOptions.None));
             Assert.Equal(new[] { "a", "b" }, StringHelper.SplitAndTrim(" a ,, b ", new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             Assert.Equal(new[] { 2, 3, 10 }, StringHelper.SplitIntoInt32("2-3 - 10", new[] { '-' }));
@@ -112,7 +126,9 @@ namespace Tests
             Assert.Equal(255, StringHelper.ConvertToIntSmartly("#ff"));
             Assert.Equal(16, StringHelper.ConvertToIntSmartly("0x10"));
             Assert.Equal(-7, StringHelper.ConvertToIntSmartly(" -7 "));
-            Assert.Throws<FormatException>(() => StringHelper.ConvertToIntSmartly(" 0x10"));
+            Assert.Equal(26, StringHelper.ConvertToIntSmartly(" 0x1A"));
+            Assert.Equal(31, StringHelper.ConvertToIntSmartly(" #1F"));
+            Assert.Throws<FormatException>(() => StringHelper.ConvertToIntSmartly("0xZ"));
             var args = new Dictionary<string, string> { { "name", "Ann" } };
             Assert.Equal("Hi Ann, !", StringHelper.ReplaceWithParams("Hi {name}, {missing}!", @"\{(\w+)\}", args));
             Assert.Equal("none", StringHelper.ReplaceWithParams("none", @"\{(\w+)\}", args));
@@ -136,6 +152,7 @@ namespace Tests
             Assert.Equal("abc", StringHelper.TrunkString("abc", 5));
             Assert.Equal("1, 2", StringHelper.Join(new List<int> { 1, 2 }, ", "));
             Assert.Equal("", StringHelper.Join(new List<int>(), ", "));
+            Assert.Equal("|b|c", StringHelper.Join(new List<string> { "", "b", "c" }, "|"));
             Assert.Equal("'a\"b'", StringHelper.GetQualifiedXpathProperyString("a\"b"));
             Assert.Equal("\"a'b\"", StringHelper.GetQualifiedXpathProperyString("a'b"));
             Assert.Equal("\"a'&quot;\"", StringHelper.GetQualifiedXpathProperyString("a'\""));
@@ -195,6 +212,9 @@ namespace Tests
             Assert.True(ReverseComparer.Compare(null, "") < 0);
             Assert.True(ReverseComparer.Compare("", "a") < 0);
             Assert.Equal(0, ReverseComparer.Compare("", ""));
+            Assert.True(ReverseComparer.Compare("a", "B", StringComparison.Ordinal) > 0);
+            Assert.Equal(0, ReverseComparer.Compare("Z", "z", StringComparison.OrdinalIgnoreCase));
+            Assert.True(ReverseComparer.Compare("ba", "ab", StringComparison.Ordinal, 1, 1) < 0);
             Assert.Throws<ArgumentOutOfRangeException>(() => ReverseComparer.GetReverse("ab", 2));
         }
     }

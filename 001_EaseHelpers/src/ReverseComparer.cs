@@ -57,7 +57,7 @@ namespace Ease.Helpers
 
             string rx = GetReverse(x, indexX, len);
             string ry = GetReverse(y, indexY, len);
-            return String.Compare(rx, indexX, ry, indexY, len);
+            return String.Compare(rx, 0, ry, 0, len, comparisonType);
         }
 
         /// <summary>

@@ -269,13 +269,12 @@ namespace Ease.Helpers
 				char c = text[beg];
 
 				if (c == q) {
-					// An empty quoted value, such as "" with nothing between the quotes.
-					if (pos + 1 == beg) {
+					// An empty quoted value, such as "" with nothing between the quotes, or a
+					// closing quote that is the last character in range.
+					if (pos + 1 == beg || beg >= end) {
 						++beg;
-						break;
-					}
-					else if (beg >= end) {
-						return false;
+						value = sb.ToString();
+						return true;
 					}
 
 					++beg;
@@ -310,8 +309,7 @@ namespace Ease.Helpers
 				}
 			}
 
-			// A value whose closing quote is the last character in range also ends with beg past
-			// end, so it returns false here as well.
+			// The text ran out before the closing quote.
 			if (beg > end) {
 				return false;
 			}
@@ -332,6 +330,7 @@ namespace Ease.Helpers
 			}
 
 			// 只认可属性名称之后紧接'='的模式
+			int nameEnd = beg;
 			char eq = GotoNextNonWhiteSpaceChar(text, ref beg, end)
 				? text[beg] : default(char);
 			if (eq == '=') {
@@ -341,8 +340,12 @@ namespace Ease.Helpers
 						eowChars, invalidCharsOfValue);
 				}
 			}
+			else {
+				beg = nameEnd;
+			}
 
-			// A name with no '=' after it still counts as an attribute, with an empty value.
+			// A name with no '=' after it still counts as an attribute, with an empty value, and
+			// leaves the cursor at the end of the name.
 			return true;
 		}
 
@@ -853,7 +856,10 @@ namespace Ease.Helpers
 					end = beg + 1;
 					beg = input.IndexOf(cur + chSep.ToString(), end);
 					if (beg < 0) {
-						lst.Add(input.Substring(end - 1));
+						// A last field closed by its quote at the end of the line loses both quotes;
+						// one left open is kept whole.
+						lst.Add(nLen > end && input[nLen - 1] == cur
+							? input.Substring(end, nLen - 1 - end) : input.Substring(end - 1));
 						break;
 					}
 					next = beg;
@@ -934,8 +940,9 @@ namespace Ease.Helpers
 			}
 
 			var sb = new StringBuilder();
+			int written = 0;
 			foreach (var item in list) {
-				if (sb.Length > 0) {
+				if (written++ > 0) {
 					sb.Append(sep);
 				}
 				sb.Append(item);
@@ -960,13 +967,11 @@ namespace Ease.Helpers
 		{
 			string v = input.Trim();
 			var style = NumberStyles.Integer;
-			// The prefix is tested on the untrimmed input but removed from the trimmed copy, so
-			// leading whitespace before the prefix disables hex parsing.
-			if (input.StartsWith("#")) {
+			if (v.StartsWith("#")) {
 				v = v.Substring(1);
 				style = NumberStyles.HexNumber;
 			}
-			else if (input.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) {
+			else if (v.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) {
 				v = v.Substring(2);
 				style = NumberStyles.HexNumber;
 			}
