@@ -159,11 +159,15 @@ namespace Tests
         public void BuildsACommandFromItsOwnNode()
         {
             var doc = new XmlDocument();
-            doc.LoadXml("<cmd><parameters><parameter name=\"@N\" dbType=\"Int64\" value=\"41\" /></parameters>"
-                + "<select cmdType=\"Text\">SELECT @N+1</select></cmd>");
+            doc.LoadXml("<cmd><parameters><parameter name=\"@N\" dbType=\"Int64\" value=\"41\" />"
+                + "<parameter name=\"@S\" dbType=\"SByte\" value=\"-5\" /></parameters>"
+                + "<select cmdType=\"Text\">SELECT @N+@S+6</select></cmd>");
             using (var conn = OpenDatabase())
             using (var cmd = DataLayerFactory.BuildCommand(doc.DocumentElement, conn))
+            {
+                Assert.Equal((sbyte)-5, cmd.Parameters["@S"].Value);
                 Assert.Equal(42L, cmd.ExecuteScalar());
+            }
 
             doc.LoadXml("<cmd><select>SELECT 1, @X</select></cmd>");
             using (var conn = OpenDatabase())

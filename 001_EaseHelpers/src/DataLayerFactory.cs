@@ -336,7 +336,7 @@ namespace Ease.Helpers
                                         param.Value = Int16.Parse(pi.Value);
                                         break;
                                     case DbType.SByte:
-                                        param.Value = Byte.Parse(pi.Value);
+                                        param.Value = SByte.Parse(pi.Value);
                                         break;
                                     case DbType.UInt64:
                                         param.Value = UInt64.Parse(pi.Value);
