@@ -30,10 +30,16 @@ namespace Tests
             Assert.True(MiscHelper.HexAbcTryStringToInt64("BP", out val));
             Assert.Equal(0x1F, val);
             Assert.False(MiscHelper.HexAbcTryStringToInt64("BZ", out val));
+            Assert.Equal("PPPPPPPPPPPPPPPP", MiscHelper.HexAbcInt64ToString(-1));
+            Assert.True(MiscHelper.HexAbcTryStringToInt64("PPPPPPPPPPPPPPPP", out val));
+            Assert.Equal(-1, val);
             Assert.Equal("VV", MiscHelper.Hex32Int64ToString(1023));
             Assert.True(MiscHelper.Hex32TryStringToInt64("VV", out val));
             Assert.Equal(1023, val);
             Assert.False(MiscHelper.Hex32TryStringToInt64("W", out val));
+            Assert.Equal("FVVVVVVVVVVVV", MiscHelper.Hex32Int64ToString(-1));
+            Assert.True(MiscHelper.Hex32TryStringToInt64("FVVVVVVVVVVVV", out val));
+            Assert.Equal(-1, val);
             var hex32 = MiscHelper.Hex32BytesToString(bytes);
             byte[] back;
             Assert.True(MiscHelper.Hex32TryStringToBytes(hex32, out back));
@@ -54,7 +60,8 @@ namespace Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => MiscHelper.ReadInt32(buf, ref offset));
             offset = 7;
             Assert.Throws<ArgumentOutOfRangeException>(() => MiscHelper.HexInt64ToBytes(1, buf, ref offset));
-            Assert.Equal(0x0F, MiscHelper.ShiftLeft(0x87, 1, 8) & 0xFF);
+            Assert.Equal(0x03, MiscHelper.ShiftLeft(0x81, 1, 8));
+            Assert.Equal(0x76543218, MiscHelper.ShiftLeft(unchecked((int)0x87654321), 4, 32));
         }
 
         [Fact]
@@ -116,10 +123,17 @@ namespace Tests
             var table = new DataTable();
             table.Columns.Add("N", typeof(int));
             table.Columns.Add("S", typeof(string));
+            table.Columns.Add("T", typeof(DateTime));
             DataRow row = table.NewRow();
+            MiscHelper.SetDataCell(row, "N", 7);
+            Assert.Equal(7, row["N"]);
             MiscHelper.SetDataCell(row, "N", "42");
             MiscHelper.SetDataCell(row, "S", "");
             MiscHelper.SetDataCell(row, "Missing", "x");
+            MiscHelper.SetDataCell(row, "T", new DateTime(2001, 2, 3));
+            Assert.Equal(new DateTime(2001, 2, 3), row["T"]);
+            MiscHelper.SetDataCell(row, "T", null);
+            Assert.Equal(DBNull.Value, row["T"]);
             Assert.Equal(42, MiscHelper.GetDataCellValue(row, "N", 0));
             Assert.Equal("none", MiscHelper.GetDataCellValue(row, "S", "none"));
 
@@ -157,6 +171,7 @@ namespace Tests
                         if (bmp.GetPixel(x, y).A > 128 && bmp.GetPixel(x, y).GetBrightness() < 0.5f)
                             dark++;
                 Assert.True(dark > 20);
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(bmp.Width - 1, bmp.Height - 1).ToArgb());
             }
         }
     }

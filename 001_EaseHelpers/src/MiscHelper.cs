@@ -538,7 +538,7 @@ namespace Ease.Helpers {
 			while (i-- > 0) {
 				long cur = val & bitwiseAnd;
 				chars[i] = HexAbcValToChar((int)cur);
-				val >>= 4;
+				val = (long)((ulong)val >> 4);
 				if (val == 0)
 					break;
 			}
@@ -583,7 +583,7 @@ namespace Ease.Helpers {
 			while (i-- > 0) {
 				long cur = val & bitwiseAnd;
 				chars[i] = Hex32Int5ToChar((int)cur);
-				val >>= 5;
+				val = (long)((ulong)val >> 5);
 				if (val == 0)
 					break;
 			}
@@ -729,14 +729,14 @@ namespace Ease.Helpers {
 
 		public static int ShiftLeft(int val, int step, int size) {
 			int hi = val << step;
-			int lo = val >> (size - step);
-			return hi | lo;
+			int lo = (int)((uint)val >> (size - step));
+			return (hi | lo) & (int)(uint.MaxValue >> (32 - size));
 		}
 
 		public static void SetDataCell(DataRow row, string columnName, object value) {
 			if (row.Table.Columns.Contains(columnName)) {
 				DataColumn column = row.Table.Columns[columnName];
-				if (string.IsNullOrEmpty(value as string)) {
+				if (value == null || "".Equals(value)) {
 					row[column] = DBNull.Value;
 					return;
 				}
@@ -761,6 +761,7 @@ namespace Ease.Helpers {
 
 			Bitmap true_bmp = new Bitmap(width, (int)Math.Ceiling(size.Height));
 			using (Graphics g = Graphics.FromImage(true_bmp)) {
+				g.Clear(bgColor);
 				using (Brush brush = new SolidBrush(fgColor)) {
 					g.DrawString(text, font, brush, new RectangleF(0F, 0F, size.Width, size.Height), StringFormat.GenericDefault);
 				}
