@@ -90,6 +90,9 @@ namespace Tests
             Assert.Equal("009FE010", Security.Hex2Str(bytes));
             Assert.Equal("009f e0-10", Security.Hex2Str(bytes, false, 2, 3));
             Assert.Equal(bytes, Security.Str2Hex("00 9f-E0\r\n10"));
+            // a bad first character of a pair is skipped, a bad second one ends the parse
+            Assert.Equal(new byte[] { 0x0A, 0x1B }, Security.Str2Hex("0A:1B"));
+            Assert.Empty(Security.Str2Hex("1G"));
         }
 
         [Fact]

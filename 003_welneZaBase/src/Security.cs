@@ -120,10 +120,10 @@ namespace welneZa.Base
 
             for (int i = 0; i < input.Length - 1; i++)
             {
-                byte o1 = (byte)Array.BinarySearch(hextbl, input[i]);
+                byte o1 = (byte)Math.Max(-1, Array.BinarySearch(hextbl, input[i]));
                 if (o1 != 0xFF) //valid hex character
                 {
-                    byte o2 = (byte)Array.BinarySearch(hextbl, input[++i]);
+                    byte o2 = (byte)Math.Max(-1, Array.BinarySearch(hextbl, input[++i]));
                     if (o2 == 0xFF) //invalid hex character
                     {
                         break;
