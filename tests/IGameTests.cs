@@ -114,6 +114,19 @@ namespace Tests
             Assert.Equal(new[] { handler }, exitted);
             Assert.Null(_plugin.GetHandler("c1"));
             Assert.Equal(0, _plugin.GetLiveHandlerCount());
+
+            // the count is polled while another thread creates and exits handlers
+            for (int i = 0; i < 200; i++)
+                _plugin.GetOrCreateHandler(new StandInSession("live" + i));
+            DateTime stop = DateTime.UtcNow.AddSeconds(1.5);
+            var churn = new Thread(() => {
+                for (int i = 0; DateTime.UtcNow < stop; i++)
+                    _plugin.GetOrCreateHandler(new StandInSession("t" + i % 20)).Exit();
+            });
+            churn.Start();
+            while (DateTime.UtcNow < stop)
+                Assert.InRange(_plugin.GetLiveHandlerCount(), 200, 220);
+            churn.Join();
         }
 
         [Fact]

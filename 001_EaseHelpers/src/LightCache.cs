@@ -5,8 +5,8 @@ namespace Ease.Helpers
 {
     /// <summary>
     /// A keyed cache whose entries expire once they have been left untouched for the given life.
-    /// Expired entries are removed, raising EntryRemoved, the next time the cache is used. The
-    /// cache takes no lock itself: callers that share it lock SyncRoot.
+    /// Expired entries are removed, raising EntryRemoved, the next time the cache is used. Count
+    /// takes SyncRoot itself; for the other members, callers that share the cache lock SyncRoot.
     /// </summary>
     public class LightCache<TKey, TValue>
     {
@@ -32,8 +32,11 @@ namespace Ease.Helpers
         {
             get
             {
-                RemoveExpired();
-                return _entries.Count;
+                lock (_syncRoot)
+                {
+                    RemoveExpired();
+                    return _entries.Count;
+                }
             }
         }
 
