@@ -21,6 +21,11 @@ namespace Tests
             return Encoding.ASCII.GetString(ms.ToArray());
         }
 
+        static string ReadToEnd(Stream stream)
+        {
+            return new StreamReader(stream, Encoding.ASCII).ReadToEnd();
+        }
+
         [Fact]
         public void ReadsARequestsHeadersAndBody()
         {
@@ -53,6 +58,10 @@ namespace Tests
             }
 
             Assert.Equal(ReaderType.HTTP_Others, Create("PUT /x HTTP/1.1\r\n\r\n").Type);
+
+            // the body stream ends where the body does
+            Assert.Equal("ok", ReadToEnd(Create("POST / HTTP/1.1\r\nContent-Length: 2\r\n\r\nokXY").GetStream()));
+            Assert.Equal("", ReadToEnd(Create("GET / HTTP/1.1\r\n\r\nXY").GetStream()));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 
 namespace welneZa.iGame {
@@ -36,6 +37,24 @@ namespace welneZa.iGame {
 			int read = base.Read(buffer, offset, count);
 			_bodyRead += read;
 			return read;
+		}
+
+		// The body stream reads through Read, so it ends where Read ends.
+		public override Stream GetStream() { return new BodyStream(this); }
+
+		private class BodyStream:Stream {
+			private readonly HttpReader _reader;
+			public BodyStream(HttpReader reader) { _reader = reader; }
+			public override int Read(byte[] buffer, int offset, int count) { return _reader.Read(buffer, offset, count); }
+			public override bool CanRead { get { return true; } }
+			public override bool CanSeek { get { return false; } }
+			public override bool CanWrite { get { return false; } }
+			public override long Length { get { throw new NotSupportedException(); } }
+			public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+			public override void Flush() { }
+			public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+			public override void SetLength(long value) { throw new NotSupportedException(); }
+			public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
 		}
 	}
 
