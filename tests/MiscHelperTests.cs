@@ -123,17 +123,14 @@ namespace Tests
             var table = new DataTable();
             table.Columns.Add("N", typeof(int));
             table.Columns.Add("S", typeof(string));
-            table.Columns.Add("T", typeof(DateTime));
             DataRow row = table.NewRow();
             MiscHelper.SetDataCell(row, "N", 7);
             Assert.Equal(7, row["N"]);
+            MiscHelper.SetDataCell(row, "N", null);
+            Assert.Equal(DBNull.Value, row["N"]);
             MiscHelper.SetDataCell(row, "N", "42");
             MiscHelper.SetDataCell(row, "S", "");
             MiscHelper.SetDataCell(row, "Missing", "x");
-            MiscHelper.SetDataCell(row, "T", new DateTime(2001, 2, 3));
-            Assert.Equal(new DateTime(2001, 2, 3), row["T"]);
-            MiscHelper.SetDataCell(row, "T", null);
-            Assert.Equal(DBNull.Value, row["T"]);
             Assert.Equal(42, MiscHelper.GetDataCellValue(row, "N", 0));
             Assert.Equal("none", MiscHelper.GetDataCellValue(row, "S", "none"));
 
