@@ -43,6 +43,8 @@ namespace Tests
             Assert.Equal("world", b.NextNode.RawHtml);
             Assert.Same(p, b.PrevTag);
             Assert.Equal("/b", Names(new[] { b.NextTag }));
+            Assert.Equal("world", b.NextTag.InnerHtml);
+            Assert.Equal(div.InnerHtml, ((HtmlTag)div.NextSibling).InnerHtml);
             var lis = div.SelectDescendantNodes("li");
             Assert.Same(lis[1], lis[0].NextSibling);
             Assert.Same(lis[1], lis[0].NextSiblingTag);

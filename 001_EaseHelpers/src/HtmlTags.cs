@@ -516,8 +516,10 @@ namespace Ease.Helpers
                     }
                     return base.InnerHtml;
                 }
-                // This is the text strictly between this tag's '>' and the paired tag's '<'. Both
-                // tags keep their positions whichever one is asked.
+                // This is the text strictly between the opening tag's '>' and the end tag's '<'. An
+                // end tag gives the same text as its opening tag.
+                if (NodeType == HtmlNodeType.EndTag)
+                    return PairedTag.InnerHtml;
                 return OwnerDocument.RawHtml.Substring(EndPos + 1, PairedTag.BegPos - EndPos - 1);
             }
         }
