@@ -64,6 +64,13 @@ namespace Tests
                 ul.GenerateStruct().Replace("\r\n", "\n"));
             Assert.StartsWith("<html> @[0-5]\n1<head> @[6-11]\n12<title> @[12-18]\n12</title>",
                 doc.GenerateStruct().Replace("\r\n", "\n"));
+
+            // Init drops the old nodes before new HTML is loaded into the same document
+            doc.Init();
+            doc.LoadHtml("<i>x</i>");
+            Assert.Equal("i /i", Names(doc.AllTags));
+            Assert.Equal("<i>x</i>", doc.AllTags[0].OuterHtml);
+            Assert.Null(doc.Body);
         }
 
         [Fact]
@@ -162,17 +169,18 @@ namespace Tests
                 var baseUri = new Uri(server.Prefix + "app/page.html");
                 string form = "<form action=\"post?x=1&amp;y=2\"><input type=text name=user value=bob>"
                     + "<input type=password name=pass><input type=hidden name=tok value='a&amp; b'>"
-                    + "<input type=checkbox name=agree value=on><input type=submit name=go value=Go></form>";
+                    + "<input type=checkbox name=agree value=on checked><input type=checkbox name=news value=y>"
+                    + "<input type=radio name=c value=r><input type=radio name=c value=g checked><input type=submit name=go value=Go></form>";
                 string reply = HtmlHelper.PostForm(hh, baseUri, form, new Dictionary<string, string> { { "user", "ann&amp;co" } });
                 Assert.Equal("caf\u00e9", reply);
                 Assert.Equal("POST", server.LastMethod);
                 Assert.Equal("/app/post?x=1&y=2", server.LastUrl);
-                Assert.Equal("user=ann%26amp%3bco&pass=&tok=a%26+b&agree=on", server.LastBody);
+                Assert.Equal("user=ann%26amp%3bco&pass=&tok=a%26+b&agree=on&c=g", server.LastBody);
                 Assert.Equal(baseUri.ToString(), server.LastReferer);
 
                 var formTag = (HtmlTag)new HtmlDocument(form).SelectSingleNode("form");
                 HtmlHelper.PostForm(hh, baseUri, formTag);
-                Assert.Equal("user=bob&pass=&tok=a%26+b&agree=on", server.LastBody);
+                Assert.Equal("user=bob&pass=&tok=a%26+b&agree=on&c=g", server.LastBody);
                 Assert.Equal("sid=42", server.LastCookie);
             }
         }

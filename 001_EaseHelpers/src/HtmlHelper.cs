@@ -56,6 +56,8 @@ namespace Ease.Helpers
                     case "password":
                     case "checkbox":
                     case "radio":
+                        if ((sType == "checkbox" || sType == "radio") && htInput.Attributes["checked"] == null)
+                            break;
                         var sName = htInput.GetAttributeValue("name");
                         // A null entry in args falls back to the input's own value attribute, just
                         // like a missing key.
@@ -64,8 +66,8 @@ namespace Ease.Helpers
                         {
                             sValue = HttpUtility.HtmlDecode(htInput.GetAttributeValue("value"));
                         }
-                        // Checkbox and radio inputs are sent whether checked or not; other input
-                        // types are skipped.
+                        // Checkbox and radio inputs are sent only when checked; other input types
+                        // are skipped.
                         InnerAppendFormArgs(data, sName, sValue);
                         break;
                 }

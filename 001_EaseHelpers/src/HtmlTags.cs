@@ -833,10 +833,14 @@ namespace Ease.Helpers
 
         public void Init()
         {
-            // Only the raw text and the top-level children are reset. AllNodes and AllTags keep
-            // their entries, so loading again appends to them.
+            // The raw text, the top-level children, the flat node and tag lists, Head and Body are
+            // reset, so loading again starts from an empty document.
             _html = string.Empty;
             ChildNodes.Clear();
+            _allTags = new ReadonlyCollection<HtmlTag>();
+            _allNodes = new ReadonlyCollection<HtmlNode>();
+            Head = null;
+            Body = null;
         }
     }
 
