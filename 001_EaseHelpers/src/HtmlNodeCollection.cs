@@ -113,7 +113,7 @@ namespace Ease.Helpers
 
         public int Count => _innerList.Count;
 
-        bool ICollection<HtmlNode>.IsReadOnly => true;
+        bool ICollection<HtmlNode>.IsReadOnly => false;
 
         public bool Remove(HtmlNode item)
         {

@@ -281,7 +281,7 @@ namespace Ease.Helpers
                         }
                         // With no closing tag, the rest of the input becomes the body and the main
                         // loop ends.
-                        beg = end;
+                        beg = end + 1;
                     }
                     else
                     {

@@ -145,6 +145,7 @@ namespace Ease.Helpers {
 			try {
 				RegistryKey exeKey = Registry.ClassesRoot.OpenSubKey("Applications\\iexplore.exe\\shell\\open\\command", false);
 				object runCmd = exeKey.GetValue(string.Empty, string.Empty);
+				exeKey.Close();
 				string cmd = ParseString((string)runCmd);
 				WinExec(cmd + " " + QuoteUrlArgument(url), 5);
 			} catch {
@@ -155,6 +156,7 @@ namespace Ease.Helpers {
 			try {
 				RegistryKey exeKey = Registry.ClassesRoot.OpenSubKey("http\\shell\\open\\command\\", false);
 				object runCmd = exeKey.GetValue(string.Empty, string.Empty);
+				exeKey.Close();
 				string cmd = ParseString((string)runCmd);
 				WinExec(cmd + " " + QuoteUrlArgument(url), 5);
 			} catch {
