@@ -73,6 +73,10 @@ namespace Tests
             beg = 0;
             Assert.True(StringHelper.ParseAttributeValue("''x", ref beg, 2, out value));
             Assert.Equal("", value);
+            beg = 0;
+            // a doubled quote stands for one quote character
+            Assert.True(StringHelper.ParseAttributeValue("'a''b c'", ref beg, 7, out value));
+            Assert.Equal("a'b c", value);
             Assert.Throws<ArgumentException>(() => StringHelper.ParseAttributes("a=1,a=2", ","));
 
             // a name without '=' keeps the next name whole; a closing quote may end the text

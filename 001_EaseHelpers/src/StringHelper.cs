@@ -286,13 +286,11 @@ namespace Ease.Helpers
 					// 属性值中内含引号则必须将“引号 + 引号”包裹在外面
 					expectedMore = true;
 					sb.Append(c);
-					++beg;
 				}
 				else if (expectedMore) {
 					if (char.IsWhiteSpace(c)) {
 						// 只要还没有 break 那么空格就是属于值列表自身的
 						sb.Append(c);
-						++beg;
 					}
 					else {
 						// 紧贴结束引号之后的字符就是列表之后的字符
@@ -302,6 +300,7 @@ namespace Ease.Helpers
 						}
 						// 依然是属性列表中的“引号 + 引号”内部的合法字符
 						expectedMore = false;
+						sb.Append(c);
 					}
 				}
 				else {
@@ -460,7 +459,7 @@ namespace Ease.Helpers
 				sb.Insert(sb.Length - precision, '.');
 			}
 
-			return Convert.ToDouble(sb.ToString());
+			return Convert.ToDouble(sb.ToString(), CultureInfo.InvariantCulture);
 		}
 
 		public static string RemoveChars(string input, string chars)
