@@ -12,7 +12,7 @@ namespace Tests
     public class XmlAndDataTests
     {
         const string Attrs = "<r><item n=\"5\" u=\"7\" big=\"-9000000000\" d=\"2.5\" b=\"1\" f=\"False\" e=\"storedprocedure\""
-            + " t=\"2020-01-02\" bad=\"x\" empty=\"\"><sub>a<i>b</i></sub></item></r>";
+            + " t=\"2020-01-02\" us=\"01/02/2020\" bad=\"x\" empty=\"\"><sub>a<i>b</i></sub></item></r>";
 
         [Fact]
         public void ReadsAttributesOfANode()
@@ -40,6 +40,27 @@ namespace Tests
             Assert.Contains("required", Assert.Throws<Exception>(() => XmlHelper.ReadXmlAttrValue(item, "empty", true)).Message);
             Assert.Contains("invalid", Assert.Throws<Exception>(() => XmlHelper.ReadXmlAttrValueInt32(item, "bad")).Message);
             Assert.Throws<ArgumentException>(() => XmlHelper.ReadXmlAttrValueEnum(item, "bad", CommandType.Text, true));
+
+            // numbers and dates read the same whatever the current culture
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal(2.5, XmlHelper.ReadXmlAttrValueDouble(item, "d"));
+                Assert.Equal(2.5, XmlHelper.ReadXmlAttrValueDouble(item, "d", 0));
+                Assert.Equal(new DateTime(2020, 1, 2), XmlHelper.ReadXmlAttrValueDateTime(item, "us", DateTime.MinValue));
+                using (var reader = XmlReader.Create(new StringReader(Attrs)))
+                {
+                    reader.ReadToFollowing("item");
+                    Assert.Equal(2.5, XmlHelper.ReadXmlAttrValueDouble(reader, "d"));
+                    Assert.Equal(2.5, XmlHelper.ReadXmlAttrValueDouble(reader, "d", 0));
+                    Assert.Equal(new DateTime(2020, 1, 2), XmlHelper.ReadXmlAttrValueDateTime(reader, "us", DateTime.MinValue));
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -90,6 +111,9 @@ namespace Tests
     <delete>DELETE FROM USERS WHERE ID=@ID</delete>
     <rename cmdType=""Text"">UPDATE USERS SET NAME=@NAME WHERE ID=@ID OR ID=-@ID</rename>
     <empty />
+  </sqlCommandTexts>
+  <sqlCommandTexts bean=""READER"">
+    <select>SELECT NAME FROM USERS</select>
   </sqlCommandTexts>
 </sqlCommandTextsCollection></dal>";
 
@@ -152,6 +176,11 @@ namespace Tests
                 adapter.Fill(table);
                 Assert.Equal(new object[] { 4L, "dee" }, table.Rows[2].ItemArray);
                 Assert.Equal("cyd", table.Rows[1]["NAME"]);
+
+                // a bean with only a select gives a read-only adapter
+                adapter = DataLayerFactory.CreateDataAdapter("READER", SqliteFactory.Instance, conn);
+                Assert.Null(adapter.UpdateCommand);
+                Assert.Equal(4, adapter.Fill(new DataTable()));
             }
         }
 
@@ -172,6 +201,17 @@ namespace Tests
             doc.LoadXml("<cmd><select>SELECT 1, @X</select></cmd>");
             using (var conn = OpenDatabase())
                 Assert.Throws<KeyNotFoundException>(() => DataLayerFactory.BuildCommand(doc.DocumentElement, conn));
+
+            // the documented form: cmdType on the node and the procedure call as its text
+            doc.LoadXml("<insert cmdType=\"StoredProcedure\"><parameters><parameter name=\"@A\" dbType=\"Int32\" value=\"1\" />"
+                + "</parameters> sp_test @A </insert>");
+            using (var conn = new System.Data.SqlClient.SqlConnection())
+            using (var cmd = DataLayerFactory.BuildCommand(doc.DocumentElement, conn))
+            {
+                Assert.Equal(CommandType.StoredProcedure, cmd.CommandType);
+                Assert.Equal("sp_test", cmd.CommandText);
+                Assert.Equal(1, cmd.Parameters["@A"].Value);
+            }
         }
 
         [Fact]

@@ -210,22 +210,27 @@ namespace Ease.Helpers
                         {
                             cmdInfo = new SqlCommandInfo();
                             cmdInfo.CmdText = cmdText;
-                            cmdInfo.CmdType = XmlHelper.ReadXmlAttrValueEnum<CommandType>(node, "cmdType", CommandType.Text, true);
+                            // A text child takes cmdType from the command node itself.
+                            XmlNode typeNode = node.NodeType == XmlNodeType.Element ? node : cmdNode;
+                            cmdInfo.CmdType = XmlHelper.ReadXmlAttrValueEnum<CommandType>(typeNode, "cmdType", CommandType.Text, true);
                         }
                     }
                 }
             }
-            // When no child had non-empty text, cmdInfo stays null and InnerBuildCommand
-            // dereferences it, throwing NullReferenceException.
+            // When no child had non-empty text, cmdInfo stays null and no command is built.
             return InnerBuildCommand(cmdInfo, conn, paramDict);
         }
 
         /// <summary>
         /// A null cmdInfo, as CreateDataAdapter passes for a missing select/update/insert/delete,
-        /// throws NullReferenceException here.
+        /// gives a null command.
         /// </summary>
         private static DbCommand InnerBuildCommand(SqlCommandInfo cmdInfo, DbConnection conn, IDictionary<string, SqlParameterInfo> paramDict)
         {
+            if (cmdInfo == null)
+            {
+                return null;
+            }
             return InnerBuildCommand(cmdInfo.CmdText, cmdInfo.CmdType, conn, paramDict);
         }
 
@@ -293,9 +298,8 @@ namespace Ease.Helpers
                         beginIndex = -1;
 
                         // Repeated uses of one parameter, as in "SET USER_ID=@USER_ID WHERE
-                        // USER_ID=@USER_ID", add it only once. For MySQL the check uses the '@'
-                        // name while the stored name is "?p…", so repeats are not caught there.
-                        if (!command.Parameters.Contains(paramName))
+                        // USER_ID=@USER_ID", add it only once, looked up by its stored name.
+                        if (!command.Parameters.Contains(mySql ? "?p" + paramName.Substring(1) : paramName))
                         {
                             // Every parameter in the text must be defined; otherwise
                             // KeyNotFoundException is thrown.
@@ -396,8 +400,7 @@ namespace Ease.Helpers
 
             SqlCommandTexts cmdTexts = _beanCmds[beanName];
 
-            // Each of the four commands must be configured with non-empty text, since a missing
-            // one passes null cmdInfo to InnerBuildCommand.
+            // A command that is not configured, or has empty text, is left null on the adapter.
             adapter.SelectCommand = InnerBuildCommand(cmdTexts.SelectCommandText, conn, cmdTexts.ParameterDictionary);
             adapter.UpdateCommand = InnerBuildCommand(cmdTexts.UpdateCommandText, conn, cmdTexts.ParameterDictionary);
             adapter.InsertCommand = InnerBuildCommand(cmdTexts.InsertCommandText, conn, cmdTexts.ParameterDictionary);

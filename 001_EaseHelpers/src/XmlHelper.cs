@@ -1,6 +1,7 @@
 namespace Ease.Helpers
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Text;
     using System.Xml;
@@ -203,7 +204,7 @@ namespace Ease.Helpers
             string value = ReadXmlAttrValue(xn, attrName, true);
             double attr;
 
-            if (Double.TryParse(value, out attr))
+            if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out attr))
             {
                 return attr;
             }
@@ -215,7 +216,7 @@ namespace Ease.Helpers
             string value = ReadXmlAttrValue(xn, attrName);
             double attr;
 
-            if (Double.TryParse(value, out attr))
+            if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out attr))
             {
                 return attr;
             }
@@ -265,9 +266,9 @@ namespace Ease.Helpers
             string value = ReadXmlAttrValue(xn, attrName);
             DateTime attr;
 
-            // Parsed with the current culture, so the same text can yield different dates on
-            // different machines.
-            if (DateTime.TryParse(value, out attr))
+            // Parsed with the invariant culture, so the same text gives the same date on every
+            // machine.
+            if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out attr))
             {
                 return attr;
             }
@@ -461,7 +462,7 @@ namespace Ease.Helpers
             string value = ReadXmlAttrValue(reader, attrName, true);
             double attr;
 
-            if (Double.TryParse(value, out attr))
+            if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out attr))
             {
                 return attr;
             }
@@ -473,7 +474,7 @@ namespace Ease.Helpers
             string value = ReadXmlAttrValue(reader, attrName);
             double attr;
 
-            if (Double.TryParse(value, out attr))
+            if (Double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out attr))
             {
                 return attr;
             }
@@ -522,7 +523,7 @@ namespace Ease.Helpers
             string value = ReadXmlAttrValue(reader, attrName);
             DateTime attr;
 
-            if (DateTime.TryParse(value, out attr))
+            if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out attr))
             {
                 return attr;
             }
