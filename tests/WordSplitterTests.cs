@@ -14,6 +14,9 @@ namespace Tests
         [Fact]
         public void InstanceLoadsTheFilesNamedByTheVariable()
         {
+            // a file that fails to load leaves no instance behind
+            Environment.SetEnvironmentVariable("WordSplitCfgFiles", "data/none.txt");
+            Assert.ThrowsAny<IOException>(() => WordSplitter.Instance);
             Environment.SetEnvironmentVariable("WordSplitCfgFiles", ";data/words.txt");
             Assert.Equal(Expected, WordSplitter.Instance.Parse(Sentence).ToString());
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -30,32 +31,38 @@ namespace Ease.Helpers
         #region Static Member
 
         private static WordSplitter _inst;
+        private static readonly object _instLock = new object();
 
         /// <summary>
         /// Built on first access from the ';'-separated files named in WordSplitCfgFiles, skipping
-        /// empty entries, and sorted once after every file has loaded.
+        /// empty entries, and sorted once after every file has loaded. It is kept only once built
+        /// whole, so a load that throws is tried again on the next access.
         /// </summary>
         public static WordSplitter Instance
         {
             get
             {
-                if (_inst == null)
+                lock (_instLock)
                 {
-                    _inst = new WordSplitter();
-                    string[] files = EasyEnvironment
-                        .GetVariable("WordSplitCfgFiles", "")
-                        .Split(new char[] { ';' });
-
-                    foreach (string path in files)
+                    if (_inst == null)
                     {
-                        if (!string.IsNullOrEmpty(path))
-                        {
-                            string fullpath = FilePathHelper.CombineWithOutputDir(path);
-                            _inst.Load(fullpath);
-                        }
-                    }
+                        WordSplitter inst = new WordSplitter();
+                        string[] files = EasyEnvironment
+                            .GetVariable("WordSplitCfgFiles", "")
+                            .Split(new char[] { ';' });
 
-                    _inst.Sort();
+                        foreach (string path in files)
+                        {
+                            if (!string.IsNullOrEmpty(path))
+                            {
+                                string fullpath = FilePathHelper.CombineWithOutputDir(path);
+                                inst.Load(fullpath);
+                            }
+                        }
+
+                        inst.Sort();
+                        _inst = inst;
+                    }
                 }
 
                 return _inst;
@@ -178,7 +185,7 @@ namespace Ease.Helpers
                     }
                     else if (strArray.Length >= 3 && strArray[0].Length > 0)
                     {
-                        float score = float.Parse(strArray[1]);
+                        float score = float.Parse(strArray[1], CultureInfo.InvariantCulture);
                         // Type names are matched case-insensitively.
                         WordType type = (WordType)Enum.Parse(typeof(WordType), strArray[2], true);
                         cs = new WordSegmentWithScore(strArray[0], type, score);
@@ -201,9 +208,9 @@ namespace Ease.Helpers
             {
                 foreach (WordSegmentWithScore wsws in _lstObverse)
                 {
-                    // Writes the format Load reads back. The score is formatted with the current
+                    // Writes the format Load reads back. The score is formatted with the invariant
                     // culture, and Load parses it the same way.
-                    sw.WriteLine(string.Format("{0},{1},{2}", wsws.Word, wsws.Score, wsws.Type));
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", wsws.Word, wsws.Score, wsws.Type));
                 }
             }
         }
