@@ -189,13 +189,23 @@ namespace Tests
         {
             var doc = new XmlDocument();
             doc.LoadXml("<cmd><parameters><parameter name=\"@N\" dbType=\"Int64\" value=\"41\" />"
-                + "<parameter name=\"@S\" dbType=\"SByte\" value=\"-5\" /></parameters>"
-                + "<select cmdType=\"Text\">SELECT @N+@S+6</select></cmd>");
-            using (var conn = OpenDatabase())
-            using (var cmd = DataLayerFactory.BuildCommand(doc.DocumentElement, conn))
+                + "<parameter name=\"@S\" dbType=\"SByte\" value=\"-5\" /><parameter name=\"@D\" dbType=\"Double\" value=\"0.5\" />"
+                + "</parameters><select cmdType=\"Text\">SELECT @N+@S+6, @D</select></cmd>");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
             {
-                Assert.Equal((sbyte)-5, cmd.Parameters["@S"].Value);
-                Assert.Equal(42L, cmd.ExecuteScalar());
+                using (var conn = OpenDatabase())
+                using (var cmd = DataLayerFactory.BuildCommand(doc.DocumentElement, conn))
+                {
+                    Assert.Equal((sbyte)-5, cmd.Parameters["@S"].Value);
+                    Assert.Equal(0.5, cmd.Parameters["@D"].Value);
+                    Assert.Equal(42L, cmd.ExecuteScalar());
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
 
             doc.LoadXml("<cmd><select>SELECT 1, @X</select></cmd>");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.Xml;
 
 namespace Ease.Helpers
@@ -325,9 +326,9 @@ namespace Ease.Helpers
                             // default applies.
                             if (!string.IsNullOrEmpty(pi.Value))
                             {
-                                // Text values are converted with the current culture's parse
-                                // rules; bad text throws FormatException or OverflowException
-                                // while building the command.
+                                // Dates and decimal numbers are read with the invariant culture;
+                                // bad text throws FormatException or OverflowException while
+                                // building the command.
                                 switch (pi.DbType)
                                 {
                                     case DbType.Int64: 
@@ -357,7 +358,7 @@ namespace Ease.Helpers
                                     case DbType.Time:
                                     case DbType.DateTime2:
                                     case DbType.DateTimeOffset:
-                                        param.Value = DateTime.Parse(pi.Value);
+                                        param.Value = DateTime.Parse(pi.Value, CultureInfo.InvariantCulture);
                                         break;
 
                                     case DbType.Currency:
@@ -368,7 +369,7 @@ namespace Ease.Helpers
                                         // All these decimal-like types are carried as double, so a
                                         // value such as 0.1 is held as a binary double rather than
                                         // an exact decimal.
-                                        param.Value = Double.Parse(pi.Value);
+                                        param.Value = Double.Parse(pi.Value, CultureInfo.InvariantCulture);
                                         break;
 
                                     default:
