@@ -15,7 +15,7 @@ namespace welneZa.iGame {
 			switch(type) {
 			case StreamType.ClientRead:
 			case StreamType.ServerRead: {
-				bool havePayload = false;
+				bool noPayload = false;
 				TcpReader reader = null;
 				SmartReadStream sbr = new SmartReadStream(stream, true);
 				// Only peeked, so a stream that is not HTTP reaches the plain TcpReader from its
@@ -43,14 +43,14 @@ namespace welneZa.iGame {
 							case 204:
 							case 205:
 							case 304:
-								// Here havePayload marks responses that have no body (204, 205,
-								// 304, and 101-199 but not 100); they get ContentLength 0.
-								havePayload = true;
+								// Responses that have no body (204, 205, 304, and 101-199 but
+								// not 100) get ContentLength 0.
+								noPayload = true;
 								break;
 							}
 							if(sn > 100 && sn < 200) {
 								// informational
-								havePayload = true;
+								noPayload = true;
 							}
 							reader = responseReader;
 							reader.Type = ReaderType.HTTP_Response;
@@ -62,7 +62,7 @@ namespace welneZa.iGame {
 								reader.Type = ReaderType.HTTP_Get;
 								// GET and CONNECT are given ContentLength 0; POST and other
 								// methods keep what their headers give.
-								havePayload = true;
+								noPayload = true;
 								break;
 							case "POST":
 								reader.Type = ReaderType.HTTP_Post;
@@ -70,7 +70,7 @@ namespace welneZa.iGame {
 							case "CONNECT":
 								reader.Type = ReaderType.HTTP_Connect;
 								requestReader.Host = status[1];
-								havePayload = true;
+								noPayload = true;
 								break;
 							default:
 								reader.Type = ReaderType.HTTP_Others;
@@ -87,7 +87,7 @@ namespace welneZa.iGame {
 								if(string.IsNullOrEmpty(line)) break;
 								httpReader.AddHeader(line, false);
 							}
-							if(havePayload) {
+							if(noPayload) {
 								httpReader.ContentLength = 0;
 							}
 						}
