@@ -132,8 +132,8 @@ namespace Ease.Helpers
                     // when a tag or comment was actually parsed, so a lone '<' stays inside the
                     // text.
                     int textEnd = beg - 1;
-                    bool likeTagEnded = LikeTagName(html, beg + 1);
-                    if (likeTagEnded)
+                    bool likeTag = LikeTagName(html, beg + 1);
+                    if (likeTag)
                     {
                         hn = InnerParseHtmlTag(doc, html, ref beg, end);
                     }
@@ -156,7 +156,7 @@ namespace Ease.Helpers
                             doc.ChildNodes.Add(hnText);
                         }
                         doc.AddToAllNodes(hn);
-                        if(likeTagEnded)
+                        if(likeTag)
                         {
                             doc.AddToAllTags((HtmlTag)hn);
                             InnerProcessTag((HtmlTag)hn, tagsToMatch, html, ref beg, end);
@@ -338,14 +338,14 @@ namespace Ease.Helpers
                 return null;
             }
 
-            HtmlTag HNTag = new HtmlTag(doc, tagName, true);
-            HNTag.BegPos = tagOffset;
+            HtmlTag hnTag = new HtmlTag(doc, tagName, true);
+            hnTag.BegPos = tagOffset;
             // EndPos points at the '>' of "</name>". For "</style>" starting at 100, that is 100 +
             // 5 + 2 = 107.
-            HNTag.EndPos = tagOffset + tagName.Length + 2;
+            hnTag.EndPos = tagOffset + tagName.Length + 2;
 
-            beg = HNTag.EndPos + 1;
-            return HNTag;
+            beg = hnTag.EndPos + 1;
+            return hnTag;
         }
 
         private static HtmlTag InnerParseHtmlTag(HtmlDocument doc, string html, ref int beg, int end)
@@ -366,19 +366,19 @@ namespace Ease.Helpers
             if (!StringHelper.ParseWord(html, ref beg, end, out tagName, EndOfWordChars, "<"))
                 return null;
 
-            HtmlTag HNTag = new HtmlTag(doc, tagName, isEndTag);
+            HtmlTag hnTag = new HtmlTag(doc, tagName, isEndTag);
 
             while (beg <= end)
             {
                 char c = html[beg];
                 if (c == '>')
                 {
-                    HNTag.EndPos = beg;
+                    hnTag.EndPos = beg;
                     ++beg;
 
-                    HNTag.BegPos = beg0;
+                    hnTag.BegPos = beg0;
 
-                    return HNTag;
+                    return hnTag;
                 }
 
                 if (c == '/')
@@ -395,14 +395,12 @@ namespace Ease.Helpers
                     // pass, which ends the tag.
                     if (html[beg] == '>')
                     {
-                        HNTag.SelfSealing = true;
+                        hnTag.SelfSealing = true;
                     }
                 }
                 else if (char.IsWhiteSpace(c))
                 {
-                    if (StringHelper.GotoNextNonWhiteSpaceChar(html, ref beg, end))
-                    {
-                    }
+                    StringHelper.GotoNextNonWhiteSpaceChar(html, ref beg, end);
                 }
                 else
                 {
@@ -414,9 +412,9 @@ namespace Ease.Helpers
                     // repeated attribute cannot override an earlier one.
                     attrName = attrName.ToLowerInvariant();
 
-                    if (!HNTag.Attributes.ContainsKey(attrName))
+                    if (!hnTag.Attributes.ContainsKey(attrName))
                     {
-                        HNTag.Attributes.Add(new HtmlAttribute(attrName, attrValue));
+                        hnTag.Attributes.Add(new HtmlAttribute(attrName, attrValue));
                     }
                 }
             }
