@@ -81,8 +81,7 @@ namespace Ease.Helpers {
 		public static bool SetCookie(string url, string name, Cookie cookie) {
 			string newCookieVal = string.Format(System.Globalization.CultureInfo.InvariantCulture,
 				"{0}={1};expires={2:ddd, dd-MMM-yyyy HH:mm:ss} GMT", cookie.Name, cookie.Value, DateTime.UtcNow.AddYears(1));
-			bool made = InternetSetCookie(url, name, newCookieVal);
-			return made;
+			return InternetSetCookie(url, name, newCookieVal);
 		}
 
 		public static string SetCookies(string url, string name, CookieCollection cookies) {
@@ -96,8 +95,7 @@ namespace Ease.Helpers {
 				SetCookie(topPath, null, cookie);
 			}
 
-			string newCookies = GetCookie(url, null);
-			return newCookies;
+			return GetCookie(url, null);
 		}
 
 		public static void SetCookies(CookieContainer cookies) {
@@ -109,7 +107,6 @@ namespace Ease.Helpers {
 
 				SortedList lst = (SortedList)GetPrivateField(domains[domainName], "m_list");
 				for (int i = 0; i < lst.Count; i++) {
-					string key = (string)lst.GetKey(i);
 					CookieCollection collection = lst.GetByIndex(i) as CookieCollection;
 					foreach (Cookie cookie in collection) {
 						string path = (cookie.Secure ? "https://" : "http://") + cookie.Domain + cookie.Path;
@@ -131,7 +128,6 @@ namespace Ease.Helpers {
 			foreach (string domainName in domains.Keys) {
 				SortedList lst = (SortedList)GetPrivateField(domains[domainName], "m_list");
 				for (int i = 0; i < lst.Count; i++) {
-					string key = (string)lst.GetKey(i);
 					CookieCollection collection = lst.GetByIndex(i) as CookieCollection;
 					foreach (Cookie cookie in collection) {
 						allCookies.Add(cookie);
@@ -146,7 +142,7 @@ namespace Ease.Helpers {
 				RegistryKey exeKey = Registry.ClassesRoot.OpenSubKey("Applications\\iexplore.exe\\shell\\open\\command", false);
 				object runCmd = exeKey.GetValue(string.Empty, string.Empty);
 				exeKey.Close();
-				string cmd = ParseString((string)runCmd);
+				string cmd = ParseProgramPath((string)runCmd);
 				WinExec(cmd + " " + QuoteUrlArgument(url), 5);
 			} catch {
 			}
@@ -157,7 +153,7 @@ namespace Ease.Helpers {
 				RegistryKey exeKey = Registry.ClassesRoot.OpenSubKey("http\\shell\\open\\command\\", false);
 				object runCmd = exeKey.GetValue(string.Empty, string.Empty);
 				exeKey.Close();
-				string cmd = ParseString((string)runCmd);
+				string cmd = ParseProgramPath((string)runCmd);
 				WinExec(cmd + " " + QuoteUrlArgument(url), 5);
 			} catch {
 			}
@@ -169,7 +165,7 @@ namespace Ease.Helpers {
 			return "\"" + url.Replace("\"", "%22") + "\"";
 		}
 
-		private static string ParseString(string value) {
+		private static string ParseProgramPath(string value) {
 			if (string.IsNullOrEmpty(value))
 				return value;
 
@@ -635,7 +631,7 @@ namespace Ease.Helpers {
 		public static string Hex32BytesToString(byte[] bytes) {
 			const int bitwiseAnd = 31;	// Each 5 bits
 			int inLen = bytes.Length;
-			int retLen = (int)Math.Ceiling((inLen * 8) / 5.0); ;
+			int retLen = (int)Math.Ceiling((inLen * 8) / 5.0);
 			char[] ret = new char[retLen];
 			int i = inLen, j = retLen - 1;
 			int curShiftBits = 0;
@@ -761,15 +757,15 @@ namespace Ease.Helpers {
 				}
 			}
 
-			Bitmap true_bmp = new Bitmap(width, (int)Math.Ceiling(size.Height));
-			using (Graphics g = Graphics.FromImage(true_bmp)) {
+			Bitmap image = new Bitmap(width, (int)Math.Ceiling(size.Height));
+			using (Graphics g = Graphics.FromImage(image)) {
 				g.Clear(bgColor);
 				using (Brush brush = new SolidBrush(fgColor)) {
 					g.DrawString(text, font, brush, new RectangleF(0F, 0F, size.Width, size.Height), StringFormat.GenericDefault);
 				}
 			}
 
-			return true_bmp;
+			return image;
 		}
 
 		public static T GetValInDictionariesByPath<T>(IDictionary<string, object> dict, string path, T defVal = default(T)) {
@@ -778,7 +774,6 @@ namespace Ease.Helpers {
 				int pathLen = paths.Length - 1;
 				for (int i = 0; i <= pathLen && dict != null; i++) {
 					object curVal;
-					string curKey = paths[i];
 					if (dict.TryGetValue(paths[i], out curVal)) {
 						if (i == pathLen)
 							return (T)(curVal ?? defVal);
