@@ -184,13 +184,13 @@ namespace Ease.Helpers
                     sb.Append(chPrefix);
                     sb.Append('u');
                     var iTemp = (iChar >> 12) & 0xf;
-                    sb.Append("0123456789ABCDEF"[iTemp]);
+                    sb.Append(MiscHelper.HexTable[iTemp]);
                     iTemp = (iChar >> 8) & 0xf;
-                    sb.Append("0123456789ABCDEF"[iTemp]);
+                    sb.Append(MiscHelper.HexTable[iTemp]);
                     iTemp = (iChar >> 4) & 0xf;
-                    sb.Append("0123456789ABCDEF"[iTemp]);
+                    sb.Append(MiscHelper.HexTable[iTemp]);
                     iTemp = iChar & 0xf;
-                    sb.Append("0123456789ABCDEF"[iTemp]);
+                    sb.Append(MiscHelper.HexTable[iTemp]);
                 }
                 else
                 {

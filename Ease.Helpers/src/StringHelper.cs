@@ -37,10 +37,10 @@ namespace Ease.Helpers
 		{
 			var sb = new StringBuilder(text.Length);
 			foreach (var ch in text) {
-				char replceWith = d(ch);
+				char replaceWith = d(ch);
 				// A delegate result of '\0' drops the character.
-				if (replceWith != default(char)) {
-					sb.Append(replceWith);
+				if (replaceWith != default(char)) {
+					sb.Append(replaceWith);
 				}
 			}
 
@@ -951,14 +951,14 @@ namespace Ease.Helpers
 
 		public static bool IsHanzi(char c)
 		{
-			int ch = (int)c;
+			int ch = c;
 			return (ch >= 0x4E00 && ch <= 0x9FA5);
 		}
 
 		public static bool IsAnsiLetter(char c)
 		{
 			// 不用考虑非 ANSI 字母 Unicode 范围内的大小写自动转换情形
-			int iCode = (int)c;
+			int iCode = c;
 			return ((iCode >= 97 && iCode <= 122) || (iCode >= 65 && iCode <= 90)); // 'a'-'z', 'A'-'Z'
 		}
 

@@ -40,7 +40,7 @@ namespace Ease.Helpers
 
         public IEnumerator<WordSegment> GetEnumerator()
         {
-            return (IEnumerator<WordSegment>)_list.GetEnumerator();
+            return _list.GetEnumerator();
         }
 
         #endregion IEnumerable<WordSegment> Members
@@ -49,7 +49,7 @@ namespace Ease.Helpers
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)_list.GetEnumerator();
+            return _list.GetEnumerator();
         }
 
         #endregion IEnumerable Members

@@ -309,7 +309,7 @@ namespace Ease.Helpers
         /// </summary>
         public static bool IsChinese(char c)
         {
-            int chr = (int)c;
+            int chr = c;
             if (chr >= 0x4e00 && chr <= 0x9fa5)
                 return true;
             return false;
@@ -320,7 +320,7 @@ namespace Ease.Helpers
         /// </summary>
         public static bool IsDigital(char c)
         {
-            int chr = (int)c;
+            int chr = c;
             if (chr >= 0x30 && chr <= 0x39)
                 return true;
             if (chr >= 0xff10 && chr <= 0xff19)
@@ -334,7 +334,7 @@ namespace Ease.Helpers
         /// </summary>
         public static bool IsEnglish(char c)
         {
-            int chr = (int)c;
+            int chr = c;
 
             if (chr >= 'a' && chr <= 'z')
                 return true;
