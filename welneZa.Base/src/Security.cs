@@ -19,8 +19,8 @@ namespace welneZa.Base
         /// <param name="table">prefer to use the characters from specified collection</param>
         public static string GenerateVC(int len = 4, string table = null)
         {
-            bool ct = !string.IsNullOrEmpty(table);
-            int count = ct ? table.Length : 36;
+            bool hasTable = !string.IsNullOrEmpty(table);
+            int count = hasTable ? table.Length : 36;
             char[] result = new char[len];
             byte[] buffer = new byte[4];
             using (RandomNumberGenerator random = RandomNumberGenerator.Create())
@@ -29,7 +29,7 @@ namespace welneZa.Base
                 {
                     random.GetBytes(buffer);
                     int i = (int)(BitConverter.ToUInt32(buffer, 0) % (uint)count);
-                    if (ct)
+                    if (hasTable)
                     {
                         result[len] = table[i];
                     }
@@ -59,8 +59,8 @@ namespace welneZa.Base
                 return string.Empty;
             }
 
-            bool pickless = md == null;
-            if (pickless)
+            bool ownMd = md == null;
+            if (ownMd)
             {
                 md = MD5.Create();
             }
@@ -72,7 +72,7 @@ namespace welneZa.Base
                 hash = md.ComputeHash(hash);
             }
 
-            if (pickless)
+            if (ownMd)
             {
                 md.Clear();
             }
