@@ -59,17 +59,17 @@ namespace welneZa.Base
             }
 
             BillingMethod = new System.Collections.Generic.Dictionary<int, string>(4);
-            BillingMethod.Add(1, "天");
-            BillingMethod.Add(2, "周");
-            BillingMethod.Add(3, "月");
-            BillingMethod.Add(4, "年");
+            BillingMethod.Add(DataValue.BillingMethod.Day, "天");
+            BillingMethod.Add(DataValue.BillingMethod.Week, "周");
+            BillingMethod.Add(DataValue.BillingMethod.Month, "月");
+            BillingMethod.Add(DataValue.BillingMethod.Year, "年");
 
             AccountMethod = new System.Collections.Generic.Dictionary<int, string>(5);
-            AccountMethod.Add(1, "单帐号");
-            AccountMethod.Add(5, "5帐号");
-            AccountMethod.Add(10, "10帐号");
-            AccountMethod.Add(30, "30帐号");
-            AccountMethod.Add(999, "无限制");
+            AccountMethod.Add(DataValue.AccountMethod.A1, "单帐号");
+            AccountMethod.Add(DataValue.AccountMethod.A5, "5帐号");
+            AccountMethod.Add(DataValue.AccountMethod.A10, "10帐号");
+            AccountMethod.Add(DataValue.AccountMethod.A30, "30帐号");
+            AccountMethod.Add(DataValue.AccountMethod.Unlimited, "无限制");
 
             ScoreReason = new System.Collections.Generic.Dictionary<int, string>(3);
             ScoreReason.Add(DataValue.ScoreReason.Recharge, "充值");
