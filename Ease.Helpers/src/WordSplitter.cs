@@ -176,19 +176,19 @@ namespace Ease.Helpers
                     // Lines with exactly two fields, or with nothing before the first comma, are
                     // skipped. A score that fails to parse or an unknown type name throws and ends
                     // the load.
-                    string[] strArray = sr.ReadLine().Split(split, 4);
-                    if (strArray.Length == 1 && strArray[0].Length > 0)
+                    string[] fields = sr.ReadLine().Split(split, 4);
+                    if (fields.Length == 1 && fields[0].Length > 0)
                     {
                         // A bare word gets type x and score 15, which is cheaper than the 20 given
                         // to an unknown single character.
-                        cs = new WordSegmentWithScore(strArray[0], WordType.x, ScoreOfMissedChineseChar - 5);
+                        cs = new WordSegmentWithScore(fields[0], WordType.x, ScoreOfMissedChineseChar - 5);
                     }
-                    else if (strArray.Length >= 3 && strArray[0].Length > 0)
+                    else if (fields.Length >= 3 && fields[0].Length > 0)
                     {
-                        float score = float.Parse(strArray[1], CultureInfo.InvariantCulture);
+                        float score = float.Parse(fields[1], CultureInfo.InvariantCulture);
                         // Type names are matched case-insensitively.
-                        WordType type = (WordType)Enum.Parse(typeof(WordType), strArray[2], true);
-                        cs = new WordSegmentWithScore(strArray[0], type, score);
+                        WordType type = (WordType)Enum.Parse(typeof(WordType), fields[2], true);
+                        cs = new WordSegmentWithScore(fields[0], type, score);
                     }
                     else
                     {
@@ -289,18 +289,18 @@ namespace Ease.Helpers
         {
             // Ordinal order by word, then by ascending score, so the cheapest copy of a word sorts
             // first.
-            int num = string.Compare(x.Word, y.Word, _comparisonType);
-            if (num == 0)
-                num = x.Score.CompareTo(y.Score);
-            return num;
+            int cmp = string.Compare(x.Word, y.Word, _comparisonType);
+            if (cmp == 0)
+                cmp = x.Score.CompareTo(y.Score);
+            return cmp;
         }
 
         private int ReverseComparison(WordSegmentWithScore x, WordSegmentWithScore y)
         {
-            int num = ReverseComparer.Compare(x.Word, y.Word, _comparisonType);
-            if (num == 0)
-                num = x.Score.CompareTo(y.Score);
-            return num;
+            int cmp = ReverseComparer.Compare(x.Word, y.Word, _comparisonType);
+            if (cmp == 0)
+                cmp = x.Score.CompareTo(y.Score);
+            return cmp;
         }
 
         /// <summary>
